@@ -23,7 +23,7 @@ namespace FieldsHelper
 
             for (int i = 0; i < maxKeyValue; ++i)
             {
-                XElement temp = mXML.XPathSelectElement(string.Format("//DEFAULT_VALUE[DEFAULT_VALUE_KEY='{0}']", i));
+                XElement temp = mXML.XPathSelectElement(string.Format("//DEFAULT_VALUE[@DEFAULT_VALUE_KEY='{0}']", i));
 
                 if (temp != null)
                 {
@@ -33,7 +33,7 @@ namespace FieldsHelper
                 }
             }
 
-            XElement root = mXML.XPathSelectElement(string.Format("//DEFAULT_VALUE[DEFAULT_VALUE_KEY='{0}']", maxKeyValue));
+            XElement root = mXML.XPathSelectElement(string.Format("//DEFAULT_VALUE[@DEFAULT_VALUE_KEY='{0}']", maxKeyValue));
 
             ControlMapping rootMapping = new ControlMapping();
             rootMapping.Child = aChildren.ToArray();
