@@ -264,10 +264,11 @@ namespace FieldsHelper
         {
             // delete all decendents of this field
             bool DeletionOccurred = false;
+            List<Field> Descendants = GetChildFields(aField);
 
             for (int i = (Fields.Count - 1); i >= 0; i--)
             {
-                if (Fields[i].ParentID == aField.Id)
+                if (Descendants.Contains(Fields[i]))
                 {
                     _Fields.Remove(Fields[i]);
                     DeletionOccurred = true;

@@ -68,16 +68,15 @@ namespace FieldsHelper.Tests
             Assert.Equal(new Field[] { child, grandchild, secondChild }, map.GetChildFields(root));
 
             map.DeleteChildFields(root);
-            Assert.DoesNotContain(child, map.Fields);
-            Assert.DoesNotContain(secondChild, map.Fields);
+            Assert.Equal(new Field[] { root }, map.Fields);
             map.DeleteField(new JumpPointField { Id = rootId });
-            Assert.DoesNotContain(root, map.Fields);
+            Assert.Empty(map.Fields);
 
             map.FieldInsert(new JumpPointField(), true);
             map.FieldInsert(child, true);
             map.FieldInsert(secondChild, true);
             map.FinalizeMap();
-            Assert.Equal(new Field[] { grandchild, child, secondChild }, map.Fields);
+            Assert.Equal(new Field[] { child, secondChild }, map.Fields);
 
             map.mSelectionStart = 5;
             map.Reset();
