@@ -159,6 +159,7 @@ namespace FieldsHelper
                                     and version = (select max(version) from configuration_file
                                                     where name = :name)";
 
+                dbCommand.BindByName = true;
                 dbCommand.Parameters.Add("name", "DataWindow." + name + ".dw.xml");
 
                 using (OracleDataAdapter da = new OracleDataAdapter(dbCommand))
@@ -204,6 +205,7 @@ namespace FieldsHelper
                                     and version = (select max(version) from configuration_file
                                                     where name = :name)";
 
+                dbCommand.BindByName = true;
                 dbCommand.Parameters.Add("name", "DataWindow." + name + ".dwc.xml");
 
                 using (OracleDataAdapter da = new OracleDataAdapter(dbCommand))

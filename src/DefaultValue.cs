@@ -19,7 +19,7 @@ namespace FieldsHelper
             List<XElement> aChildren = new List<XElement>();
 
             IEnumerable<XElement> queryResults = mXML.Descendants("DEFAULT_VALUE");
-            int maxKeyValue = queryResults.Select(x => int.Parse(x.Attribute("DEFAULT_VALUE_KEY").Value)).Max();
+            int maxKeyValue = queryResults.Select(x => int.Parse(x.Attribute("DEFAULT_VALUE_KEY").Value)).DefaultIfEmpty().Max();
 
             for (int i = 0; i < maxKeyValue; ++i)
             {

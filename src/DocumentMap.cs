@@ -372,6 +372,8 @@ namespace FieldsHelper
         public List<Field> InsertDocumentMap(string aParentFieldID, string aDocFile)
         {
             DocumentMap aInsertMap = new DocumentMap();
+            mOldFields = new List<Field>();
+            mNewFields = new List<Field>();
 
             // check to see if it has an xml
             if (File.Exists(Path.ChangeExtension(aDocFile, "xml")) == true)
@@ -389,8 +391,6 @@ namespace FieldsHelper
                     fr.Close();
                     xmlreader.Close();
                 }
-                mOldFields = new List<Field>();
-                mNewFields = new List<Field>();
                 if (aInsertMap.Fields.Count > 0)
                 {
                     foreach (Field aField in aInsertMap.Fields)

@@ -3,6 +3,7 @@
 // the connection string it is given is PostgreSQL's.
 using System;
 using System.Data;
+using System.Text.RegularExpressions;
 
 using Npgsql;
 
@@ -65,6 +66,28 @@ namespace Oracle.DataAccess.Client
             get { return new OracleParameterCollection(mCommand.Parameters); }
         }
 
+        /// <summary>
+        /// Off by default, as in Oracle's client: then the n-th placeholder takes the n-th parameter, whatever its name.
+        /// </summary>
+        public bool BindByName { get; set; }
+
+        internal NpgsqlCommand Bound()
+        {
+            if (!BindByName)
+            {
+                int position = 0;
+                mCommand.CommandText = Regex.Replace(mCommand.CommandText, @":\w+", placeholder =>
+                {
+                    if (position >= mCommand.Parameters.Count)
+                    {
+                        throw new InvalidOperationException("ORA-01008: not all variables bound");
+                    }
+                    return ":" + mCommand.Parameters[position++].ParameterName;
+                });
+            }
+            return mCommand;
+        }
+
         public void Dispose()
         {
             mCommand.Dispose();
@@ -92,7 +115,7 @@ namespace Oracle.DataAccess.Client
 
         public OracleDataAdapter(OracleCommand command)
         {
-            mAdapter = new NpgsqlDataAdapter(command.mCommand);
+            mAdapter = new NpgsqlDataAdapter(command.Bound());
         }
 
         public int Fill(DataTable dataTable)

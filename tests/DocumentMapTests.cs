@@ -127,9 +127,10 @@ namespace FieldsHelper.Tests
             Assert.Equal(newFields, map.NewFields);
             Assert.Equal(newFields, map.Fields.Skip(1));
             Assert.Equal(new[] { "A", "B" }, map.OldFields.Select(f => f.Id));
+            Assert.Empty(map.InsertDocumentMap("P", Path.Combine(folder, "None.rtf")));
 
             DocumentMap withoutCompanion = new DocumentMap();
-            withoutCompanion.InsertDocumentMap("P", Path.Combine(folder, "None.rtf"));
+            Assert.Empty(withoutCompanion.InsertDocumentMap("P", Path.Combine(folder, "None.rtf")));
             Assert.Empty(withoutCompanion.Fields);
             Directory.Delete(folder, true);
         }

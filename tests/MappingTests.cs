@@ -30,6 +30,7 @@ namespace FieldsHelper.Tests
                 + "</DEFAULT_VALUES>";
 
             new DefaultValue(HttpUtility.HtmlEncode(xml));
+            new DefaultValue(HttpUtility.HtmlEncode("<DEFAULT_VALUES />"));
         }
     }
 }
