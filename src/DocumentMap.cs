@@ -263,7 +263,6 @@ namespace FieldsHelper
         public void DeleteChildFields(Field aField)
         {
             // delete all decendents of this field
-            bool DeletionOccurred = false;
             List<Field> Descendants = GetChildFields(aField);
 
             for (int i = (Fields.Count - 1); i >= 0; i--)
@@ -271,7 +270,6 @@ namespace FieldsHelper
                 if (Descendants.Contains(Fields[i]))
                 {
                     _Fields.Remove(Fields[i]);
-                    DeletionOccurred = true;
                 }
             }
         }
@@ -460,7 +458,7 @@ namespace FieldsHelper
                 {
                     aMap = (DocumentMap)xmlser.Deserialize(xmlreader);
                 }
-                catch (Exception aException)
+                catch (Exception)
                 {
                     string ErrorString = "Error Deserializing document map {0}";
                     MessageBox.Show(string.Format(ErrorString, XMLString));
