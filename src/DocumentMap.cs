@@ -58,8 +58,6 @@ namespace FieldsHelper
             get
             {
                 List<JumpPointField> JumpPoints = new List<JumpPointField>();
-
-                JumpPoints = new List<JumpPointField>();
                 foreach (Field aField in _Fields)
                 {
                     if (aField is JumpPointField)
@@ -311,7 +309,7 @@ namespace FieldsHelper
                 if (aField.Id == aFieldLoop.ParentID)
                 {
                     ChildFields.Add(aFieldLoop);
-                    ChildFields.AddRange(this.GetChildFields(aFieldLoop).ToArray());
+                    ChildFields.AddRange(this.GetChildFields(aFieldLoop));
                 }
             }
             return ChildFields;
